@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 /// <summary>
@@ -11,11 +12,11 @@ using System.Windows.Forms;
 /// </summary>
 internal static class Program {
     /// <summary>
-    /// Wraps a value in double quotes and escapes inner quotes with a backslash, so paths with
-    /// spaces stay one Java argument.
+    /// Wraps a value in double quotes and escapes inner quotes with a backslash, doubling the
+    /// backslashes before a quote or the closing quote, so paths with spaces stay one Java argument.
     /// </summary>
     private static string Quote(String value) {
-        return "\"" + value.Replace("\"", "\\\"") + "\"";
+        return "\"" + Regex.Replace(value, "(\\\\*)(\"|$)", "$1$1$2").Replace("\"", "\\\"") + "\"";
     }
 
     [STAThread]

@@ -7,9 +7,9 @@ cp -r stubs/. "$i"/
 pass=0 fail=0
 check() { local name=$1; shift; if "$@"; then pass=$((pass + 1)); else fail=$((fail + 1)); echo "FAIL: $name"; fi; }
 
-# $1: LANG; $2: the language the Studio should get
+# $1: LANG; $2: the language the Studio should get; $3: the data folder's last characters
 launched() {
-  local d="$t/data $1"
+  local d="$t/data $1$3"
   env -u LC_ALL TUMBRIKI_DATA_DIR="$d" LANG=$1 mono "$i/StudioLauncher.exe"
   printf '%s\n' "$d" -Dtumbriki.public=true "-Dtumbriki.dataDir=$d" "-Duser.dir=$d" \
     "-Dtumbriki.language=$2" -cp "$i/app/*" com.pelletro.Main >"$t/want"
@@ -18,6 +18,7 @@ launched() {
 }
 check "start in Spanish" launched es_ES.UTF-8 es
 check "start in another language falls back to English" launched fr_FR.UTF-8 en
+check "start with a data folder ending in a backslash" launched es_ES.UTF-8 es '\'
 
 (cd "$t" && TUMBRIKI_DATA_DIR=rel mono "$i/StudioLauncher.exe" --self-test)
 printf 'LAUNCHER_READY\nStudio\n%s\n%s' "$i/runtime/bin/javaw.exe" "$t/rel" >"$t/want"
