@@ -31,7 +31,7 @@ cp -r "$i" "$t/broken" && rm "$t/broken/app/tumbriki-client.jar"
 dialog() {
   timeout 120 xvfb-run -a bash -c 'for a in --self-test ""; do
     TUMBRIKI_DATA_DIR="$0/bad" mono "$0/broken/StudioLauncher.exe" $a &
-    xdotool search --sync --name "^Tumbriki$" windowfocus --sync key Return >/dev/null && wait $! || exit 1
+    xdotool search --sync --onlyvisible --name "^Tumbriki$" windowfocus --sync key Return >/dev/null && wait $! || exit 1
   done' "$t"
 }
 check "incomplete installation shows the error dialog" dialog
